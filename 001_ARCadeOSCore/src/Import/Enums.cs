@@ -28,13 +28,6 @@ public enum ImportArtStatus
     Full,
 }
 
-public enum DuplicatePolicy
-{
-    Skip,
-    Overwrite,
-    KeepBoth,
-}
-
 public enum Eligibility
 {
     Scanning,

@@ -4,9 +4,6 @@ using System.Linq;
 
 namespace ARCadeOS.Core.Import;
 
-/// <summary>Have-artwork indicator for an imported game.</summary>
-public enum ImportArtStatus { None, Partial, Full }
-
 /// <summary>One row in the import log, after the job ran.</summary>
 public sealed class ImportJobItem
 {

@@ -264,7 +264,7 @@ public sealed class Importer
                     {
                         g.Assets.Set(key, asset);
                         if (kind == AssetType.BoxFront) it.ArtBox = true;
-                        else if (kind is AssetType.Logo or AssetType.Screenshot or AssetType.TitleScreen or AssetType.Video) it.ArtOther = true;
+                        else if (kind is AssetType.Logo or AssetType.Screenshot or AssetType.Titlescreen or AssetType.Video) it.ArtOther = true;
                     }
                 }
 

@@ -1,7 +1,6 @@
 using System.Text;
 using System.Text.Json;
 using ARCadeOS.Core.Model;
-using ARCadeOS.Core.Services;
 
 namespace ARCadeOS.Core.Library.Providers.Playnite;
 
