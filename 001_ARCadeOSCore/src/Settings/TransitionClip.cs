@@ -42,6 +42,9 @@ public sealed class TransitionClip
 /// form; writes the object form (the only shape this build ever saves).</summary>
 public sealed class TransitionClipJsonConverter : JsonConverter<TransitionClip>
 {
+    // Without this the serializer stores a JSON null as a null clip and never reaches Read.
+    public override bool HandleNull => true;
+
     public override TransitionClip Read(
         ref Utf8JsonReader reader, Type type, JsonSerializerOptions opts)
     {

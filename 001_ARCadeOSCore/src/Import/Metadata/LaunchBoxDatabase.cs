@@ -260,7 +260,8 @@ public sealed class LaunchBoxDatabase
         || type == "Clear Logo"
         || type.StartsWith("Screenshot", StringComparison.Ordinal)
         || type.StartsWith("Fanart", StringComparison.Ordinal)
-        || type.StartsWith("Advertisement Flyer", StringComparison.Ordinal);
+        || type.StartsWith("Advertisement Flyer", StringComparison.Ordinal)
+        || type == "Arcade - Marquee" || type == "Banner";
 
     // ── image URL ───────────────────────────────────────────────────────────
 
