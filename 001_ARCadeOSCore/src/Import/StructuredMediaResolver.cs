@@ -28,7 +28,7 @@ public sealed class StructuredMediaResolver
         var exts = kind == AssetType.Video ? VideoExts : ImageExts;
         foreach (var f in _folders)
         {
-            if (f.Asset != kind || kind == AssetType.Unknown) continue;
+            if (f.Asset != kind) continue;
             string hit = FirstExisting(Path.Combine(_mediaDir, f.Folder), rom, exts);
             if (hit.Length > 0) return hit;
         }
