@@ -15,6 +15,9 @@ public class SettingsTests : Sandboxed
         s.TransitionVideo = new TransitionClip { Path = "intro.mp4", HoldSec = 2.5 };
         s.TransitionVideoOverrides["SNES"] = new TransitionClip { Path = "snes.mp4" };
         s.TransitionVideoOverrides["NES"] = new TransitionClip();
+        s.TransitionVideoOverrides["GBA"] = null!;
+        s.ButtonBindings["Reset"] = "Back";
+        s.Arcade.Bindings["Button1"] = "A";
         s.LaunchHooks.Add(new LaunchHook { Name = "lights", Timing = LaunchHookTiming.Post });
         s.Save();
 
@@ -23,7 +26,8 @@ public class SettingsTests : Sandboxed
         Assert.Contains("\"timing\": 1", json);
         var r = AppSettings.Load(P("cfg/settings.json"));
         Assert.Equal((7, ThemeMode.Dark, 2500), (r.GridColumns, r.ThemeMode, r.TransitionVideo.HoldMs));
-        Assert.Equal("snes.mp4", r.ResolveTransitionClip("SNES").Path);
+        Assert.Equal(("snes.mp4", "intro.mp4"), (r.ResolveTransitionClip("snes").Path, r.ResolveTransitionClip("gba").Path));
+        Assert.Equal(("Back", "A"), (r.ButtonBindings["RESET"], r.Arcade.Bindings["button1"]));
         Assert.Equal("intro.mp4", r.ResolveTransitionClip("NES").Path);
         Assert.Equal("intro.mp4", r.ResolveTransitionClip("").Path);
         Assert.Equal(LaunchHookTiming.Post, r.LaunchHooks.Single().Timing);

@@ -266,12 +266,14 @@ public sealed class AppSettings
 
     /// <summary>
     /// Snake-case naming is the on-disk contract; TransitionClipJsonConverter hard-codes the same
-    /// snake-case names, so the two must stay in step.
+    /// snake-case names, so the two must stay in step. Populate fills the instance's own
+    /// collections on load, so their case-insensitive comparers survive a reload.
     /// </summary>
     private static readonly JsonSerializerOptions JsonOpts = new()
     {
         WriteIndented = true,
         PropertyNamingPolicy = JsonNamingPolicy.SnakeCaseLower,
+        PreferredObjectCreationHandling = JsonObjectCreationHandling.Populate,
     };
 
     public void Save()

@@ -10,8 +10,7 @@ public sealed class ArcadeGamepadSettings
 {
     public bool AutoConfigure { get; set; } = true;
     /// <summary>
-    /// Case-insensitive so binding names that differ only in case resolve to one entry. Note that
-    /// JSON deserialisation may replace this instance.
+    /// Case-insensitive so binding names that differ only in case resolve to one entry.
     /// </summary>
     public Dictionary<string, string> Bindings { get; set; } =
         new(StringComparer.OrdinalIgnoreCase);

@@ -106,6 +106,13 @@ public sealed class TransitionClipJsonConverter : JsonConverter<TransitionClip>
     public override void Write(
         Utf8JsonWriter writer, TransitionClip value, JsonSerializerOptions opts)
     {
+        // HandleNull also hands null clips here; they are written as a JSON null, which Read turns
+        // into an empty clip.
+        if (value == null)
+        {
+            writer.WriteNullValue();
+            return;
+        }
         writer.WriteStartObject();
         writer.WriteString("path", value.Path);
         writer.WriteNumber("fade_in_sec", value.FadeInSec);
