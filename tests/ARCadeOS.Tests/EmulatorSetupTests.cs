@@ -120,5 +120,8 @@ public class EmulatorSetupTests : Sandboxed
         Assert.Contains("input_exit_emulator_btn = \"3\"", text);
         Assert.Contains("input_player1_a_btn = \"1\"", text);
         Assert.DoesNotContain("input_player1_b_btn", text);
+
+        installer.ApplyArcadeConfig(dir, new SharedGamepadSettings { ExitChordEnabled = false });
+        Assert.DoesNotContain("input_exit_emulator_btn", File.ReadAllText(cfg));
     }
 }

@@ -109,14 +109,17 @@ public class ImportTests : Sandboxed
     public void Unknown_platform_fails_and_games_go_to_the_library_root_without_an_emulator()
     {
         var unknown = new DetectedGame { FileName = "x.bin", PlatformId = "nope", SourcePath = Write("x.bin") };
-        var job = NewImporter().Run(new[] { unknown, Game("nes", "smb.nes", "smb") }, "");
+        // The snes root is the same folder spelled in other letter case (as on Windows).
+        _settings.SetLibraryRootFor("snes", P("LIB"));
+        var job = NewImporter().Run(new[] { unknown, Game("nes", "smb.nes", "smb"), Game("snes", "mario.sfc", "mario") }, "");
 
         Assert.Equal((ImportOutcome.Failed, "Unknown platform"), (job.Items[0].Outcome, job.Items[0].Error));
         Assert.Equal(1, job.FailedCount);
         Assert.Equal(P("lib"), NewImporter().DestinationRootFor("nes"));
         Assert.True(File.Exists(P("lib", "roms/nes/smb.nes")));
-        var coll = PegasusMetadata.Parse(File.ReadAllText(P("lib", "metadata.arcadeos.txt")), P("lib")).Single();
-        Assert.Equal("", coll.CommonLaunchCmd);
+        var colls = PegasusMetadata.Parse(File.ReadAllText(P("lib", "metadata.arcadeos.txt")), P("lib"));
+        Assert.Equal("", colls[0].CommonLaunchCmd);
+        Assert.Equal(P("LIB", "roms/snes/mario.sfc"), colls[1].Games.Single().Files.Single().Path);
     }
 
     [Fact]

@@ -161,7 +161,7 @@ public class LibraryTests : Sandboxed
     [Fact]
     public void Parser_rules_for_keys_outside_their_place()
     {
-        var parsed = PegasusMetadata.Parse("game: Orphan\nfile: a.bin\n\ncollection: C\nlaunch: one\ngame: G\nfile: g.bin\nplayers: 1-4\nrating: 1.5\nrelease: 1998-02-31\nsort-by: zz\n\ncollection: c\nlaunch: two\ngame: H\nfile: h.bin\n", "/base");
+        var parsed = PegasusMetadata.Parse("game: Orphan\nfile: a.bin\n\ncollection: C\nlaunch: one\ngame: G\nfile: g.bin\nplayers: 1-4\nrating: 1.5\nrelease: 1998-02-31\nsort-by: zz\n\ncollection: c\nlaunch: two\ngame: H\nfile: h.bin\nrelease: 1999-01-31\n\ngame: Z\nfile: z.bin\nrelease: 0000-00-00\n", "/base");
         Assert.Equal(2, parsed.Count);
         var g = parsed[0].Games.Single();
         Assert.Equal((4, 1f, new DateOnly(1998, 2, 28), "zz"), (g.PlayerCount, g.Rating, g.ReleaseDate!.Value, g.SortKey));
@@ -169,7 +169,8 @@ public class LibraryTests : Sandboxed
         var merged = PegasusMetadata.Merge(parsed);
         var c = Assert.Single(merged);
         Assert.Equal("one", c.CommonLaunchCmd);
-        Assert.Equal(new[] { "G", "H" }, c.Games.Select(x => x.Title));
+        Assert.Equal(new[] { "G", "H", "Z" }, c.Games.Select(x => x.Title));
+        Assert.Equal((new DateOnly(1999, 1, 31), null), (c.Games[1].ReleaseDate!.Value, c.Games[2].ReleaseDate));
         Assert.Same(c, c.Games[1].Collections.Single());
     }
 }

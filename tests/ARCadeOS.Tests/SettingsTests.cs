@@ -68,14 +68,15 @@ public class SettingsTests : Sandboxed
     }
 
     [Fact]
-    public void Effective_mame_arcade_lets_legacy_entries_win_without_touching_arcade()
+    public void Effective_mame_arcade_fills_unset_controls_from_legacy_entries_without_touching_arcade()
     {
         var s = new AppSettings();
         s.Arcade.Bindings["Button1"] = "A";
         s.Arcade.Bindings["Button2"] = "B";
         s.MameArcade["button1"] = "X";
+        s.MameArcade["button3"] = "Y";
         var eff = s.EffectiveMameArcade();
-        Assert.Equal(("X", "B"), (eff.Bindings["Button1"], eff.Bindings["Button2"]));
+        Assert.Equal(("A", "B", "Y"), (eff.Bindings["Button1"], eff.Bindings["Button2"], eff.Bindings["Button3"]));
         Assert.Equal("A", s.Arcade.Bindings["Button1"]);
     }
 

@@ -205,10 +205,12 @@ public sealed class Importer
 
             foreach (var it in job.Items)
             {
+                if (cancel.IsCancellationRequested) break;
                 if (it.Outcome != ImportOutcome.Imported) continue;
                 // The root is recomputed per item and must match the normalised form used to build
-                // the root list, otherwise the item would be silently left out of every root.
-                if (CleanRoot(DestinationRootFor(it.Game.PlatformId)) != root) continue;
+                // the root list, case aside as that list was merged, otherwise the item would be
+                // silently left out of every root.
+                if (!string.Equals(CleanRoot(DestinationRootFor(it.Game.PlatformId)), root, StringComparison.OrdinalIgnoreCase)) continue;
                 var plat = _catalog.PlatformById(it.Game.PlatformId);
                 if (plat is null) continue;
 
@@ -312,6 +314,7 @@ public sealed class Importer
                 // are processed.
                 finalized++;
             }
+            if (cancel.IsCancellationRequested) break;
             m.Save(metaPath);
 
             _registrar.RegisterRoot(root);

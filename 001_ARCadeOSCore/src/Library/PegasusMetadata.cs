@@ -221,10 +221,11 @@ public static partial class PegasusMetadata {
         if (!m.Success) return null;
         int year = int.Parse(m.Groups[1].Value), month = m.Groups[3].Success ? int.Parse(m.Groups[3].Value) : 1,
             day = m.Groups[5].Success ? int.Parse(m.Groups[5].Value) : 1;
-        // Day is capped at 28 so every month is valid, e.g. "1998-02-31" becomes 1998-02-28 and
-        // "1998-13" becomes 1998-12-01.
-        try { return new DateOnly(year, Math.Clamp(month, 1, 12), Math.Clamp(day, 1, 28)); }
-        catch { return new DateOnly(year, 1, 1); }
+        // Day is capped at the month's last day, e.g. "1998-02-31" becomes 1998-02-28 and
+        // "1998-13" becomes 1998-12-01. Year 0, such as "0000-00-00", leaves the date unset.
+        month = Math.Clamp(month, 1, 12);
+        try { return new DateOnly(year, month, Math.Clamp(day, 1, DateTime.DaysInMonth(year, month))); }
+        catch { return null; }
     }
 
     /// <summary>

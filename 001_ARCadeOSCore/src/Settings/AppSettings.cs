@@ -164,10 +164,10 @@ public sealed class AppSettings
         };
         foreach (var kv in Arcade.Bindings)
             eff.Bindings[kv.Key] = kv.Value;
-        // Legacy MameArcade entries are applied last and so override Arcade.Bindings for the same
-        // control name, compared case-insensitively.
+        // Legacy MameArcade entries only fill controls that Arcade.Bindings leaves unset, compared
+        // case-insensitively, so a per-button override always wins.
         foreach (var kv in MameArcade)
-            eff.Bindings[kv.Key] = kv.Value;
+            eff.Bindings.TryAdd(kv.Key, kv.Value);
         return eff;
     }
 

@@ -186,6 +186,8 @@ public sealed class RetroArchInstaller
                 SetCfg(lines, "input_enable_hotkey_btn", hotkey.ToString());
                 SetCfg(lines, "input_exit_emulator_btn", exit.ToString());
             }
+            // The hotkey button stays, as it still gates the menu and fast-forward buttons.
+            else RemoveCfg(lines, "input_exit_emulator_btn");
             foreach (string key in RetroPadKeys)
             {
                 string cfgKey = "input_player1_" + key + "_btn";
@@ -238,7 +240,7 @@ public sealed class RetroArchInstaller
     private async Task<bool> TryDownloadAsync(string url, string dest, CancellationToken ct)
     {
         try { await DownloadAsync(url, dest, ct); return new FileInfo(dest).Length > 0; }
-        catch { TryDelete(dest); return false; }
+        catch { TryDelete(dest); ct.ThrowIfCancellationRequested(); return false; }
     }
 
     // ── Extraction ────────────────────────────────────────────────

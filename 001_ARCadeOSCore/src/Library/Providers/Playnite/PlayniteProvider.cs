@@ -101,8 +101,9 @@ public sealed class PlayniteProvider : IGameProvider
                     // Only the quoted "{ImagePath}" form is rewritten to {file.path}. An unquoted
                     // {ImagePath} in the profile arguments is passed on unchanged.
                     var args = prof.Arguments.Replace("\"{ImagePath}\"", "{file.path}");
-                    // The image path is the dedup target here, so it must be non-empty for
-                    // distinct emulated games to stay distinct.
+                    // The image path is the dedup target here, so a game without one is skipped
+                    // rather than hiding every later one behind an empty target.
+                    if (g.GameImagePath.Length == 0) return null;
                     return ($"\"{Clean(prof.Executable)}\" {args}".Trim(), Clean(prof.WorkingDir), Clean(g.GameImagePath));
                 }
             default:
