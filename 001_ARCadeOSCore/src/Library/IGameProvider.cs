@@ -1,7 +1,7 @@
 namespace ARCadeOS.Core.Library;
 
 /// <summary>
-/// Contributes <see cref="GameEntry"/> rows to the library. The permanent
+/// Contributes <see cref="Model.Game"/> rows to the library. The permanent
 /// seam for multi-platform support: adding a platform's ROMs to the library
 /// means writing one of these, never editing the watcher or GamesPage.
 /// </summary>

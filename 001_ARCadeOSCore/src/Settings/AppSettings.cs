@@ -53,7 +53,7 @@ public sealed class AppSettings
         new(StringComparer.OrdinalIgnoreCase);
 
     /// <summary>
-    /// Legacy FinalBurn Neo (RetroAch) arcade overrides (control name -> friendly
+    /// Legacy FinalBurn Neo (RetroArch) arcade overrides (control name -> friendly
     /// button label). Bound as RETRO_DEVICE_JOYPAD buttons in RetroArch's
     /// retroarch.cfg; values mirror the MAME bindings.
     /// </summary>

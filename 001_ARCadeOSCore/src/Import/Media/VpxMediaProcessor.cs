@@ -22,8 +22,8 @@ public sealed class VpxMediaProcessor : IMediaProcessor
             {
                 // A directb2s backglass goes in Tables; any other backglass format goes in
                 // Backglass.
-                bool storyboard = string.Equals(System.IO.Path.GetExtension(backglass).TrimStart('.'), "directb2s", System.StringComparison.OrdinalIgnoreCase);
-                ok |= MediaFileOps.InstallFile(backglass, dest, storyboard ? "Tables" : "Backglass", ctx.RomShortName, ctx.Overwrite);
+                bool directB2s = string.Equals(System.IO.Path.GetExtension(backglass).TrimStart('.'), "directb2s", System.StringComparison.OrdinalIgnoreCase);
+                ok |= MediaFileOps.InstallFile(backglass, dest, directB2s ? "Tables" : "Backglass", ctx.RomShortName, ctx.Overwrite);
             }
             string dmd = ctx.ResolveByFolder("DMD");
             if (dmd.Length > 0) ok |= MediaFileOps.InstallFile(dmd, dest, "DMD", ctx.RomShortName, ctx.Overwrite);

@@ -96,8 +96,8 @@ public sealed class PlayniteProvider : IGameProvider
                 }
             case 2:
                 {
-                    if (!emulators.TryGetValue(g.PlayActionEmulatorId, out var eMu)) return null;
-                    if (!eMu.Profiles.TryGetValue(g.PlayActionEmulatorProfileId, out var prof)) return null;
+                    if (!emulators.TryGetValue(g.PlayActionEmulatorId, out var emu)) return null;
+                    if (!emu.Profiles.TryGetValue(g.PlayActionEmulatorProfileId, out var prof)) return null;
                     // Only the quoted "{ImagePath}" form is rewritten to {file.path}. An unquoted
                     // {ImagePath} in the profile arguments is passed on unchanged.
                     var args = prof.Arguments.Replace("\"{ImagePath}\"", "{file.path}");
