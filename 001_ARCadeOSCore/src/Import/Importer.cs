@@ -86,7 +86,7 @@ public sealed class Importer
         // Progress runs over two passes: one step per selected game while copying, then one per
         // finalized game in Finalize, so totalSteps is twice the selection.
         int selected = games.Count(g => g.SelectedForImport);
-        int totalSteps = selected + selected;
+        int totalSteps = selected * 2;
         int step = 0;
 
         foreach (var game in games)

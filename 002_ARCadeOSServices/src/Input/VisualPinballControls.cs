@@ -29,7 +29,7 @@ public static class VisualPinballControls
             DikNames.Of(Scancode(x.Control))))
         .ToList();
 
-    public static readonly IReadOnlyList<VpxControl> All = (VpxControl[])Enum.GetValues(typeof(VpxControl));
+    public static readonly IReadOnlyList<VpxControl> All = Enum.GetValues<VpxControl>();
 
     /// <summary>
     /// DirectInput scancode the bridge presses for a control; 0 when the control has none.

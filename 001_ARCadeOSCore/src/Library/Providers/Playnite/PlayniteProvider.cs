@@ -87,12 +87,11 @@ public sealed class PlayniteProvider : IGameProvider
                     // With no Steam executable configured, Steam games cannot launch and are
                     // skipped.
                     if (_steamExe.Length == 0) return null;
-                    var launcher = _steamExe;
                     // The target is the Steam URI built from GameId, used only for dedup. The
                     // command itself runs the configured Steam executable with the action path and
                     // arguments.
                     var target = "steam://rungameid/" + g.GameId;
-                    return ($"\"{launcher}\" {g.PlayActionPath} {g.PlayActionArguments}".Trim(), "", target);
+                    return ($"\"{_steamExe}\" {g.PlayActionPath} {g.PlayActionArguments}".Trim(), "", target);
                 }
             case 2:
                 {
