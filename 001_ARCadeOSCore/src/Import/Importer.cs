@@ -199,7 +199,7 @@ public sealed class Importer
         foreach (var root in roots)
         {
             if (cancel.IsCancellationRequested) break;
-            string metaPath = Path.Combine(root, "metadata.arcadeos.txt");
+            string metaPath = Path.Combine(root, Library.LibraryLoader.MetadataFileName);
             var m = new PegasusMetadataMerger();
             m.Load(metaPath);
 

@@ -23,7 +23,7 @@ public static class InstallLayout
 
             // Import folder (+ scaffold)
             string importRoot = imp.LocalImportFolder.Length > 0
-                ? imp.LocalImportFolder : Path.Combine(root, "ARCadeOS Import Folder");
+                ? imp.LocalImportFolder : Path.Combine(root, ImportLayout.RootFolderName);
             // The scaffold is built even when the user chose the folder, so it always exists
             // before use.
             ImportLayout.ScaffoldRoot(importRoot, catalog);

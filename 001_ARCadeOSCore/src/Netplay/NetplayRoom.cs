@@ -28,7 +28,7 @@ public sealed class NetplayRoom
 
     /// <summary>
     /// Relay rooms use the relay port only when it is positive; otherwise the host port is used,
-    /// and 0 becomes 55435.
+    /// and 0 becomes NetplayService.DefaultPort.
     /// </summary>
-    public int ConnectPort => IsRelay && MitmPort > 0 ? MitmPort : (Port > 0 ? Port : 55435);
+    public int ConnectPort => IsRelay && MitmPort > 0 ? MitmPort : (Port > 0 ? Port : NetplayService.DefaultPort);
 }

@@ -14,8 +14,8 @@ public sealed class NetplaySettings
     public bool UseRelay { get; set; } = true;
     public string RelayRegion { get; set; } = "nyc";
     /// <summary>
-    /// Matches the fallback port used in NetplayRoom.ConnectPort.
+    /// The same default port NetplayRoom.ConnectPort falls back to.
     /// </summary>
-    public int Port { get; set; } = 55435;
+    public int Port { get; set; } = Netplay.NetplayService.DefaultPort;
     public bool PublicAnnounce { get; set; } = true;
 }
