@@ -21,58 +21,105 @@ namespace ARCadeOS.Core.Netplay;
 /// </summary>
 public sealed class NetplayService
 {
-    public const int DefaultPort   = 55435;
-    public const string LobbyUrl="http://lobby.libretro.com/list/";
-    private readonly Func<NetplaySettings> _settings; private readonly HttpClient _http;
+    public const int DefaultPort = 55435;
+    public const string LobbyUrl = "http://lobby.libretro.com/list/";
+    private readonly Func<NetplaySettings> _settings;
+    private readonly HttpClient _http;
+
     /// <summary>
     /// Settings are read through a delegate on every call, so changes made after construction take
     /// effect on the next host or join.
     /// </summary>
-    public NetplayService(Func<NetplaySettings> settings, HttpClient? http=null){_settings=settings;_http=http??new HttpClient{Timeout=TimeSpan.FromSeconds(12)};}
-    public static bool IsNetplayCommand(string? launchCommand){
-        if(string.IsNullOrWhiteSpace(launchCommand))return false;
-        string c=launchCommand!;
+    public NetplayService(Func<NetplaySettings> settings, HttpClient? http = null)
+    {
+        _settings = settings;
+        _http = http ?? new HttpClient { Timeout = TimeSpan.FromSeconds(12) };
+    }
+
+    public static bool IsNetplayCommand(string? launchCommand)
+    {
+        if (string.IsNullOrWhiteSpace(launchCommand)) return false;
         // A command counts as netplay-capable only when it names retroarch and also loads a core
         // with "-L " or --libretro.
-        return c.IndexOf("retroarch",StringComparison.OrdinalIgnoreCase)>=0 && (c.Contains("-L ") || c.IndexOf("--libretro",StringComparison.OrdinalIgnoreCase)>=0);
+        return launchCommand.IndexOf("retroarch", StringComparison.OrdinalIgnoreCase) >= 0
+            && (launchCommand.Contains("-L ") || launchCommand.IndexOf("--libretro", StringComparison.OrdinalIgnoreCase) >= 0);
     }
-    public static bool IsNetplayCapable(Game? game) => game!=null && IsNetplayCommand(game.LaunchCmd);
+
+    public static bool IsNetplayCapable(Game? game) => game != null && IsNetplayCommand(game.LaunchCmd);
+
     /// <summary>
     /// Port falls back from settings to DefaultPort when it is zero or negative; the config file is
     /// appended only if it could be written.
     /// </summary>
-    public string BuildHostArgs(string? password=null){var s=_settings(); var sb=new StringBuilder("--host --port ").Append(s.Port>0?s.Port:DefaultPort); AppendCommon(sb,s);
-        string? cfg=WriteHostConfig(s,password); if(cfg!=null)sb.Append(" --appendconfig ").Append(Quote(cfg)); return sb.ToString();}
+    public string BuildHostArgs(string? password = null)
+    {
+        var s = _settings();
+        var sb = new StringBuilder("--host --port ").Append(s.Port > 0 ? s.Port : DefaultPort);
+        AppendCommon(sb, s);
+        string? cfg = WriteHostConfig(s, password);
+        if (cfg != null) sb.Append(" --appendconfig ").Append(Quote(cfg));
+        return sb.ToString();
+    }
+
     /// <summary>
     /// Port order is caller, then settings, then DefaultPort, each used only when positive.
     /// </summary>
-    public string BuildJoinArgs(string host,int port,string? password=null){var s=_settings(); var sb=new StringBuilder("--connect ").Append(Quote(host)).Append(" --port ").Append(port>0?port:(s.Port>0?s.Port:DefaultPort)); AppendCommon(sb,s);
-        string? cfg=WriteJoinConfig(password); if(cfg!=null)sb.Append(" --appendconfig ").Append(Quote(cfg)); return sb.ToString();}
-    private static void AppendCommon(StringBuilder sb,NetplaySettings s)
+    public string BuildJoinArgs(string host, int port, string? password = null)
     {
-        if(!string.IsNullOrWhiteSpace(s.Nickname))sb.Append(" --nick ").Append(Quote(s.Nickname));
-        if(s.SyncFrames>0)sb.Append(" --frames ").Append(s.SyncFrames);
+        var s = _settings();
+        var sb = new StringBuilder("--connect ").Append(Quote(host))
+            .Append(" --port ").Append(port > 0 ? port : (s.Port > 0 ? s.Port : DefaultPort));
+        AppendCommon(sb, s);
+        string? cfg = WriteJoinConfig(password);
+        if (cfg != null) sb.Append(" --appendconfig ").Append(Quote(cfg));
+        return sb.ToString();
     }
+
+    private static void AppendCommon(StringBuilder sb, NetplaySettings s)
+    {
+        if (!string.IsNullOrWhiteSpace(s.Nickname)) sb.Append(" --nick ").Append(Quote(s.Nickname));
+        if (s.SyncFrames > 0) sb.Append(" --frames ").Append(s.SyncFrames);
+    }
+
     /// <summary>
     /// Always writes a host config, even with an empty password, so announce and relay settings
     /// reach RetroArch. Returns null on any I/O failure and the argument is then left out.
     /// </summary>
-    private static string? WriteHostConfig(NetplaySettings s,string? password)
-    {try{string f=AppDataPaths.InData("netplay-host.cfg");
-        var lines=new List<string>{
-            $"netplay_public_announce = \"{(s.PublicAnnounce?"true":"false")}\"",
-            $"netplay_use_mitm_server = \"{(s.UseRelay?"true":"false")}\"",
-            $"netplay_mitm_server = \"{s.RelayRegion}\"",
-            "netplay_password = "+Quote((password??"").Trim())};
-        File.WriteAllText(f,string.Join("\n",lines)+"\n"); return f;}catch{return null;}}
+    private static string? WriteHostConfig(NetplaySettings s, string? password)
+    {
+        try
+        {
+            string f = AppDataPaths.InData("netplay-host.cfg");
+            var lines = new List<string>
+            {
+                $"netplay_public_announce = \"{(s.PublicAnnounce ? "true" : "false")}\"",
+                $"netplay_use_mitm_server = \"{(s.UseRelay ? "true" : "false")}\"",
+                $"netplay_mitm_server = \"{s.RelayRegion}\"",
+                "netplay_password = " + Quote((password ?? "").Trim()),
+            };
+            File.WriteAllText(f, string.Join("\n", lines) + "\n");
+            return f;
+        }
+        catch { return null; }
+    }
+
     private static string? WriteJoinConfig(string? password)
-    {string p=(password??"").Trim(); if(p.Length==0)return null;
-        try{string f=AppDataPaths.InData("netplay-join.cfg"); File.WriteAllText(f,"netplay_password = "+Quote(p)+"\n"); return f;}catch{return null;}}
+    {
+        string p = (password ?? "").Trim();
+        if (p.Length == 0) return null;
+        try
+        {
+            string f = AppDataPaths.InData("netplay-join.cfg");
+            File.WriteAllText(f, "netplay_password = " + Quote(p) + "\n");
+            return f;
+        }
+        catch { return null; }
+    }
 
     /// <summary>
     /// Double quotes are stripped rather than escaped, so a value such as a"b becomes "ab".
     /// </summary>
-    private static string Quote(string v)=>"\""+v.Replace("\"","")+"\"";
+    private static string Quote(string v) => "\"" + v.Replace("\"", "") + "\"";
 
     /// <summary>
     /// Returns the first non-loopback IPv4 address, or an empty string when none exists or the
@@ -82,9 +129,10 @@ public sealed class NetplayService
     {
         try
         {
-            foreach(var ip in Dns.GetHostAddresses(Dns.GetHostName()))
-                if(ip.AddressFamily==AddressFamily.InterNetwork && !IPAddress.IsLoopback(ip))return ip.ToString();
-        }catch{}
+            foreach (var ip in Dns.GetHostAddresses(Dns.GetHostName()))
+                if (ip.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(ip)) return ip.ToString();
+        }
+        catch { }
         return "";
     }
 
@@ -126,10 +174,10 @@ public sealed class NetplayService
     {
         // Non-string values are kept as their raw JSON text, so numeric fields still come through
         // as strings.
-        string Str(string k) => f.TryGetProperty(k, out var v) ? (v.ValueKind==JsonValueKind.String ? v.GetString()??"" : v.ToString()) : "";
+        string Str(string k) => f.TryGetProperty(k, out var v) ? (v.ValueKind == JsonValueKind.String ? v.GetString() ?? "" : v.ToString()) : "";
         int Int(string k) => f.TryGetProperty(k, out var v) && int.TryParse(v.ToString(), out var i) ? i : 0;
         // Both "1" and "true" in any letter case count as true.
-        bool Bool(string k) { var s = Str(k); return s=="1" || string.Equals(s,"true",StringComparison.OrdinalIgnoreCase); }
+        bool Bool(string k) { var s = Str(k); return s == "1" || string.Equals(s, "true", StringComparison.OrdinalIgnoreCase); }
         try
         {
             var mitmIp = Str("mitm_ip");
@@ -147,7 +195,7 @@ public sealed class NetplayService
                 MitmPort = Int("mitm_port"),
                 Country = Str("country"),
                 HasPassword = Bool("has_password"),
-                IsRelay = hostMethod=="3" || !string.IsNullOrEmpty(mitmIp),
+                IsRelay = hostMethod == "3" || !string.IsNullOrEmpty(mitmIp),
             };
             // Rooms without a game name are dropped, since title matching needs one.
             return string.IsNullOrEmpty(room.GameName) ? null : room;
